@@ -128,7 +128,7 @@ namespace DependencyManager {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to  = .
+        ///   Looks up a localized string similar to 1.0.
         /// </summary>
         internal static string CoreManager_GenerateParameterUpdates__1_0 {
             get {
@@ -137,8 +137,7 @@ namespace DependencyManager {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {1}.BaseStream.WriteByte((byte){2});
-        ///.
+        ///   Looks up a localized string similar to utf-8.
         /// </summary>
         internal static string CoreManager_GenerateParameterUpdates_utf_8 {
             get {
