@@ -143,6 +143,8 @@ namespace DependencyManager
                                  List<string> chainedParameters = new List<string>(parametersToSet.Split(';'));
                                  chainedParameters.Remove(string.Empty);
 
+                                 parametersToSet = ExecuteChainDependency(ref parametersToSet, chainedParameters);
+
                                  string modelParametersToSet = GenerateParameterUpdates(parametersToSet);
 
 
@@ -383,7 +385,7 @@ namespace DependencyManager
                  parametersToGet += conditionalBehaviours[key].BehaviourMethod + "." + trParam + ":";
 
              foreach (string inParam in conditionalBehaviours[key].InPara.Where(inParam => !dataStore.ContainsKey(inParam) && !parametersToGet.Contains(inParam)))
-                 parametersToGet = conditionalBehaviours[key].BehaviourMethod + "." + parametersToGet + inParam + ":";
+                 parametersToGet += conditionalBehaviours[key].BehaviourMethod + "." + inParam + ":";
 
            //do not consider the outparams as these will be computed within the service
             return parametersToGet;
@@ -765,8 +767,8 @@ namespace DependencyManager
         }
         
         /// <summary>
-        /// Element types are matched by substring on the type name, so unsigned names are tested
-        /// before their signed counterparts ("Int16" is contained in "UInt16"). An unrecognised
+        /// Element types are matched by substring on the type name, so a name is tested before the
+        /// names it contains ("Int16" is contained in "UInt16", "Byte" in "SByte"). An unrecognised
         /// type returns null and is traced.
         /// </summary>
         private static object InitializeArrayObject(Type outType)
@@ -779,6 +781,8 @@ namespace DependencyManager
                 returnObject = new UInt32[]{};
             else if (outType.Name.Contains(Resource.UInt64))
                 returnObject = new UInt64[]{};
+            else if (outType.Name.Contains(Resource.SByte))
+                returnObject = new SByte[] { };
             else if (outType.Name.Contains(Resource.Byte))
                 returnObject = new Byte[]{};
             else if (outType.Name.Contains(Resource.Char))
@@ -793,8 +797,6 @@ namespace DependencyManager
                 returnObject = new int[]{};
             else if (outType.Name.Contains(Resource.Int64))
                 returnObject = new Int64[]{};
-            else if (outType.Name.Contains(Resource.SByte))
-                returnObject = new SByte[] { };
             else if (outType.Name.Contains(Resource.Int16))
                 returnObject = new Int16[]{};
             else if (outType == typeof (string[]))
@@ -837,6 +839,13 @@ namespace DependencyManager
                 var typeArray = new UInt64[nLength];
                 for (int i = 0; i < typeArray.Length; i++)
                     typeArray[i] = Convert.ToUInt64(initialValues[i]);
+                returnObject = typeArray;
+            }
+            else if (inType.Name.Contains(Resource.SByte))
+            {
+                var typeArray = new SByte[nLength];
+                for (int i = 0; i < typeArray.Length; i++)
+                    typeArray[i] = Convert.ToSByte(initialValues[i]);
                 returnObject = typeArray;
             }
             else if (inType.Name.Contains(Resource.Byte))
@@ -886,13 +895,6 @@ namespace DependencyManager
                 var typeArray = new Int64[nLength];
                 for (int i = 0; i < typeArray.Length; i++)
                     typeArray[i] = Convert.ToInt64(initialValues[i]);
-                returnObject = typeArray;
-            }
-            else if (inType.Name.Contains(Resource.SByte))
-            {
-                var typeArray = new SByte[nLength];
-                for (int i = 0; i < typeArray.Length; i++)
-                    typeArray[i] = Convert.ToSByte(initialValues[i]);
                 returnObject = typeArray;
             }
             else if (inType.Name.Contains(Resource.Int16))
@@ -985,12 +987,12 @@ namespace DependencyManager
 
              foreach (string extraKey in chainedParameters)
              {
-                 // Runnable behaviours are collected per chained entry. The entry's id is the text
-                 // before the first ':'.
+                 // Runnable behaviours are collected per chained entry. The entry is
+                 // "Method.OutId:value", so its id is the text between the first '.' and the ':'.
                  actualExecutableKeys.Clear();
                  string[] parameterContainer = extraKey.Split(':');
 
-                 string parameter = parameterContainer[0];
+                 string parameter = parameterContainer[0].Substring(parameterContainer[0].IndexOf('.') + 1);
 
 
                  foreach (string behaviourKey in labilityKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
@@ -1070,7 +1072,7 @@ namespace DependencyManager
              {
                  string[] parameterContainer = subParam.Split(':');
 
-                 string parameter = parameterContainer[0];
+                 string parameter = parameterContainer[0].Substring(parameterContainer[0].IndexOf('.') + 1);
 
 
                  foreach (string behaviourKey in labilityKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
