@@ -16,10 +16,10 @@ namespace DependencyManager.Tests
             files.Dispose();
         }
 
-        private static bool Initialize(string ddxml)
+        private bool Initialize(string ddxml)
         {
             bool bRet;
-            new DependencyManager().InitializeBehaviorModel(new DeviceParameterModel(), ddxml, out bRet);
+            manager.InitializeBehaviorModel(model, ddxml, out bRet);
             return bRet;
         }
 
@@ -38,9 +38,7 @@ namespace DependencyManager.Tests
 
         private void Load(string ddxml)
         {
-            bool bRet;
-            manager.InitializeBehaviorModel(model, ddxml, out bRet);
-            Assert.True(bRet);
+            Assert.True(Initialize(ddxml));
         }
 
         private void LoadPump(string mode)
