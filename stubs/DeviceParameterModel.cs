@@ -77,16 +77,23 @@ namespace DtmStandIn
             foreach (XmlElement element in xmlDocument.GetElementsByTagName("wmP"))
             {
                 string id = element.GetAttribute("id");
-                id = id.Substring(id.IndexOf('.') + 1);
-                Parameter parameter;
-                if (!parameters.TryGetValue(id, out parameter))
-                {
-                    parameter = new Parameter { Datatype = "String" };
-                    parameters.Add(id, parameter);
-                }
-                parameter.Value = element.GetAttribute("val");
+                SetValue(id.Substring(id.IndexOf('.') + 1), element.GetAttribute("val"));
             }
             bRet = true;
+        }
+
+        /// <summary>
+        /// Stores a value under its id; a new id gets Datatype String, a known one keeps its own.
+        /// </summary>
+        public void SetValue(string id, string value)
+        {
+            Parameter parameter;
+            if (!parameters.TryGetValue(id, out parameter))
+            {
+                parameter = new Parameter { Datatype = "String" };
+                parameters.Add(id, parameter);
+            }
+            parameter.Value = value;
         }
     }
 }

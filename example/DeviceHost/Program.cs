@@ -54,13 +54,7 @@ namespace DeviceHost
                 {
                     if (words.Length == 3 && words[0] == "set")
                     {
-                        Parameter parameter;
-                        if (!model.Parameters.TryGetValue(words[1], out parameter))
-                        {
-                            parameter = new Parameter { Datatype = "String" };
-                            model.Parameters.Add(words[1], parameter);
-                        }
-                        parameter.Value = words[2];
+                        model.SetValue(words[1], words[2]);
                         dependencyManager.ParameterChanged(words[1]);
                     }
                     else if (words.Length > 0 && words.Length <= 2 && words[0] == "run")
