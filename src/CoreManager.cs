@@ -103,6 +103,8 @@ namespace DependencyManager
 
              if (beginTransaction)
              {
+                 bool transactionEnded = false;
+
                  dataStore.Clear();
                  
                  persistentChainedParameters.Clear();
@@ -150,8 +152,8 @@ namespace DependencyManager
 
 
                                  bool setStatus;
-                                 // EndTransaction is called only when the device model accepts the
-                                 // update.
+                                 // EndTransaction is called here when the device model accepts the
+                                 // update, and otherwise once the loop is done.
                                  callBack.SetParameters(modelParametersToSet, out setStatus);
                                  if (setStatus)
                                  {
@@ -159,12 +161,17 @@ namespace DependencyManager
                                      dataStore.Clear();
                                      Trace.WriteLine(Resource.CoreManager_ExplicitDependencyExecution_Datastore_Cleared_);
                                      callBack.EndTransaction(out endTransaction);
+                                     transactionEnded = true;
                                      break;
                                  }
                              }
                          }
                      }
                  }
+
+                 // An unused id or a failed fetch or set must not leave the transaction open.
+                 if (!transactionEnded)
+                     callBack.EndTransaction(out endTransaction);
              }
 
              Trace.WriteLine(Resource.CoreManager_ParameterChanged_Dependency_Manager_Ended);
@@ -1097,7 +1104,7 @@ namespace DependencyManager
          
          /// <summary>
          /// An empty or null id runs every behaviour, each with its own result string and chain. An
-         /// unknown id does nothing inside the transaction.
+         /// unknown id does nothing but end the transaction.
          /// </summary>
          public void ExplicitDependencyExecution(string conditionalBehaviourId)
          {
@@ -1105,6 +1112,8 @@ namespace DependencyManager
 
              if (beginTransaction)
              {
+                 bool transactionEnded = false;
+
                  if (string.IsNullOrEmpty(conditionalBehaviourId))
                  {
 
@@ -1157,6 +1166,7 @@ namespace DependencyManager
                                  dataStore.Clear();
                                  Trace.WriteLine(Resource.CoreManager_ExplicitDependencyExecution_Datastore_Cleared_);
                                  callBack.EndTransaction(out endTransaction);
+                                 transactionEnded = true;
                              }
                          }
                      }
@@ -1205,9 +1215,14 @@ namespace DependencyManager
                              dataStore.Clear();
                              Trace.WriteLine(Resource.CoreManager_ExplicitDependencyExecution_Datastore_Cleared_);
                              callBack.EndTransaction(out endTransaction);
+                             transactionEnded = true;
                          }
                      }
                  }
+
+                 // An unknown id or a failed fetch or set must not leave the transaction open.
+                 if (!transactionEnded)
+                     callBack.EndTransaction(out endTransaction);
              }
          }
     }

@@ -118,7 +118,7 @@ namespace DependencyManager
             string ddxmlFileName = fullDdxmlFileName + "." + extractDdXmlFileName;
 
             // Add Logic file folder to logic file name
-            string logicFilePath = System.IO.Path.Combine(repositoryFolderPath, logicFileName);
+            string logicFilePath = System.IO.Path.Combine(repositoryFolderPath, ddxmlFileName, logicFileName);
 
             // The logic file has to stay inside the repository folder
             string repositoryFullPath = System.IO.Path.GetFullPath(repositoryFolderPath)

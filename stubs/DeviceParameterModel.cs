@@ -26,13 +26,28 @@ namespace DtmStandIn
             }
         }
 
+        private bool transactionOpen;
+
+        /// <summary>
+        /// get whether a transaction is begun and not yet ended
+        /// </summary>
+        public bool TransactionOpen
+        {
+            get
+            {
+                return transactionOpen;
+            }
+        }
+
         public void BeginTransaction(out bool bRet)
         {
+            transactionOpen = true;
             bRet = true;
         }
 
         public void EndTransaction(out bool bRet)
         {
+            transactionOpen = false;
             bRet = true;
         }
 

@@ -87,6 +87,7 @@ namespace DependencyManager.Tests
             Set("Mode", "on", "String");
             manager.ParameterChanged("Other");
             Assert.Null(Value("Target"));
+            Assert.False(model.TransactionOpen);
         }
 
         [Fact]
@@ -113,6 +114,7 @@ namespace DependencyManager.Tests
 
             manager.ExecuteConditionalBehavior("Unknown");
             Assert.Equal(2, model.Parameters.Count);
+            Assert.False(model.TransactionOpen);
 
             manager.ExecuteConditionalBehavior("");
             Assert.Equal("6", Value("Total"));

@@ -26,15 +26,17 @@ namespace DependencyManager.Tests
         }
 
         /// <summary>
-        /// Writes a logic file whose class holds the given members and returns its URI.
+        /// Writes a logic file whose class holds the given members into its DDXML folder, named as
+        /// the file with its last underscore read as a dot, and returns its URI.
         /// </summary>
         public string WriteLogicFile(string members)
         {
-            string className = "Test_" + Guid.NewGuid().ToString("N");
-            Directory.CreateDirectory(Folder);
-            string path = Path.Combine(Folder, className + ".cs");
-            File.WriteAllText(path, "namespace DDXML_V4._2\n{\npublic class " + className + "\n{\n" + members + "}\n}\n");
-            paths.Add(path);
+            string version = Guid.NewGuid().ToString("N");
+            string className = "Test_" + version;
+            string folder = Path.Combine(Folder, "Test." + version);
+            Directory.CreateDirectory(folder);
+            paths.Add(folder);
+            File.WriteAllText(Path.Combine(folder, className + ".cs"), "namespace DDXML_V4._2\n{\npublic class " + className + "\n{\n" + members + "}\n}\n");
             return className + ".cs";
         }
 
@@ -74,8 +76,6 @@ namespace DependencyManager.Tests
             {
                 if (Directory.Exists(path))
                     Directory.Delete(path, true);
-                else if (File.Exists(path))
-                    File.Delete(path);
             }
         }
     }
