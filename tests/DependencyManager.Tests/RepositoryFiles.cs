@@ -33,10 +33,7 @@ namespace DependencyManager.Tests
         {
             string version = Guid.NewGuid().ToString("N");
             string className = "Test_" + version;
-            string folder = Path.Combine(Folder, "Test." + version);
-            Directory.CreateDirectory(folder);
-            paths.Add(folder);
-            File.WriteAllText(Path.Combine(folder, className + ".cs"), "namespace DDXML_V4._2\n{\npublic class " + className + "\n{\n" + members + "}\n}\n");
+            WriteFile("Test." + version, className + ".cs", "namespace DDXML_V4._2\n{\npublic class " + className + "\n{\n" + members + "}\n}\n");
             return className + ".cs";
         }
 
@@ -45,7 +42,16 @@ namespace DependencyManager.Tests
         /// </summary>
         public string WriteDdxml(string fileName, string text)
         {
-            string folder = Path.Combine(Folder, "Test_" + Guid.NewGuid().ToString("N"));
+            return WriteFile("Test_" + Guid.NewGuid().ToString("N"), fileName, text);
+        }
+
+        /// <summary>
+        /// Writes a file into a new subfolder of the repository, kept for removal, and returns its
+        /// full path.
+        /// </summary>
+        private string WriteFile(string folderName, string fileName, string text)
+        {
+            string folder = Path.Combine(Folder, folderName);
             Directory.CreateDirectory(folder);
             paths.Add(folder);
             string path = Path.Combine(folder, fileName);
