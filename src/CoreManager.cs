@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 using System.Reflection;
-using DependencyManager;
 using PTKCommonProfileInterfaceLib;
 using System.Diagnostics;
 
@@ -71,10 +70,8 @@ namespace DependencyManager
                         dependentResources.Add(resource);
                 }
 
-               string[] refernceResources= dependentResources.ToArray();
-
                  DependencyLoader load=new DependencyLoader();
-                 compiledAssembly = load.PrepareAssembly(refernceResources);
+                 compiledAssembly = load.PrepareAssembly(dependentResources.ToArray());
 
                  if (compiledAssembly != null)
                  {
@@ -477,7 +474,7 @@ namespace DependencyManager
                              // The trigger method receives only the trigger parameters, in
                              // TriggerParameters order. They are converted from the cached string
                              // values by position in its signature.
-                             var result = (method.Invoke(myClass, triggerParameterObjectArray));
+                             var result = method.Invoke(myClass, triggerParameterObjectArray);
 
                              var resultValue =Convert.ChangeType(result,returnType);
                              if (resultValue != null)
@@ -501,7 +498,7 @@ namespace DependencyManager
                                                 PrepareObjectArray(inputs, key, parameterInfoArray);
 
                                                 var returnTypeFromMethodInfo1 = method1.ReturnType;
-                                                var result1 = (method1.Invoke(myClass, inputs));
+                                                var result1 = method1.Invoke(myClass, inputs);
 
                                                 //get the result from logic method
                                                 var finalResult1 = Convert.ChangeType(result1, returnTypeFromMethodInfo1);
@@ -578,7 +575,7 @@ namespace DependencyManager
                                 // this behaviour.
                                 try
                                  {
-                                 var result = (method.Invoke(myClass, inputs));
+                                 var result = method.Invoke(myClass, inputs);
 
                                      //get the result from logic method
                                      var finalResult = Convert.ChangeType(result, returnTypeFromMethodInfo);
@@ -682,7 +679,7 @@ namespace DependencyManager
                         //if the data is in-array - get the string as csv - split and populate the appropriate array instance
                         if (myType !=null && myType.Name.Contains(Resource.SquareBraces))
                         {
-                            if (dataStore[paraSequence].Datatype.Equals("Array",StringComparison.InvariantCultureIgnoreCase) || dataStore[paraSequence].Datatype.ToString().ToLower().Contains("string"))
+                            if (dataStore[paraSequence].Datatype.Equals("Array",StringComparison.InvariantCultureIgnoreCase) || dataStore[paraSequence].Datatype.ToLower().Contains("string"))
                             {
 
                                 var csv = dataStore[paraSequence].Value; 
@@ -970,9 +967,7 @@ namespace DependencyManager
                  rootElement.AppendChild(parameter);
 
              }
-             string text = xmlDocument.OuterXml;
-             string t = text;
-             return t;
+             return xmlDocument.OuterXml;
          }
                  
          /// <summary>

@@ -25,8 +25,7 @@ namespace DependencyManager
             // holds full paths once this returns.
             for (int i = 0; i < logicFiles.Length; i++)
             {
-                string logicFilesPath = GetLogicFilePath(logicFiles[i]);
-                logicFiles[i] = logicFilesPath;
+                logicFiles[i] = GetLogicFilePath(logicFiles[i]);
             }
             // A file outside the repository folder throws from GetLogicFilePath before this call,
             // so nothing is compiled in that case.
@@ -46,7 +45,6 @@ namespace DependencyManager
         /// </summary>
         public static string RecursiveDirectorySearch(string targetFileName)
         {
-            string foundFileName = string.Empty;
             try
             {
                 string ddxmlRepositoryPath = GetRepositoryFolderPath();
@@ -63,8 +61,7 @@ namespace DependencyManager
                         // a folder name or a longer file name.
                         if(fileFullPath.Contains(targetFileName))
                         {
-                            foundFileName = fileFullPath.ToString();
-                            return foundFileName;
+                            return fileFullPath;
 
                         }
 
