@@ -346,28 +346,28 @@ namespace DependencyManager
 
              //Load the parameter XML String
              parameterXml.LoadXml(parameterInfo);
-             XmlNodeList methodList = parameterXml.GetElementsByTagName(Resource.parameterIndicator);
+             XmlNodeList parameterList = parameterXml.GetElementsByTagName(Resource.parameterIndicator);
 
-             for (int i = 0; i < methodList.Count; i++)
+             for (int i = 0; i < parameterList.Count; i++)
              {
-                 if (methodList[i].Attributes != null && methodList[i].Attributes.Count > 0)
+                 if (parameterList[i].Attributes != null && parameterList[i].Attributes.Count > 0)
                  {
-                     var attributeCollection = methodList[i].Attributes;
+                     var attributeCollection = parameterList[i].Attributes;
                      if (attributeCollection != null)
                      {
-                         string properId = attributeCollection["id"].Value;
-                         string properValue = attributeCollection["val"].Value;
-                         string properValueDataType = attributeCollection["type"].Value;
+                         string parameterId = attributeCollection["id"].Value;
+                         string parameterValue = attributeCollection["val"].Value;
+                         string parameterDataType = attributeCollection["type"].Value;
 
-                         var properParameter = new Parameter
+                         var parameter = new Parameter
                                                    {
-                                                       Value = properValue,
-                                                       Datatype = properValueDataType
+                                                       Value = parameterValue,
+                                                       Datatype = parameterDataType
                                                    };
 
-                         if (dataStore.ContainsKey(properId))
-                             dataStore.Remove(properId);
-                         dataStore.Add(properId, properParameter);
+                         if (dataStore.ContainsKey(parameterId))
+                             dataStore.Remove(parameterId);
+                         dataStore.Add(parameterId, parameter);
                          
                      }
                  }
@@ -400,17 +400,17 @@ namespace DependencyManager
 
              // The type name is the resource URI minus its last three characters. A 10-character
              // URI gives a 7-character name. A URI shorter than three characters throws here.
-             string sResourceEdAssemblyName = currentResource.Substring(0, currentResource.Length-3); 
+             string logicClassName = currentResource.Substring(0, currentResource.Length-3); 
 
              if (compiledAssembly != null)
              {
                  // Logic types are looked up under the fixed namespace prefix "DDXML_V4._2.", so
                  // the compiled logic must declare its classes there.
-                 Type myType = compiledAssembly.GetType("DDXML_V4._2." + sResourceEdAssemblyName);
+                 Type logicType = compiledAssembly.GetType("DDXML_V4._2." + logicClassName);
                  
-                 var myClass = Activator.CreateInstance(myType);
+                 var logicObject = Activator.CreateInstance(logicType);
 
-                 var methodSet = myType.GetMethods();
+                 var methodSet = logicType.GetMethods();
 
                  if (conditionalBehaviours[key].TriggerExists)
                  {
@@ -437,9 +437,9 @@ namespace DependencyManager
                                  if (cv != null && myParameterTypeFromMethodInfo.FullName != null)
                                  {
                                      
-                                    var myType1 = Type.GetType(myParameterTypeFromMethodInfo.FullName);
+                                    var myType = Type.GetType(myParameterTypeFromMethodInfo.FullName);
 
-                                     if (myType1 != null && myType1.Name.Contains(Resource.SquareBraces))
+                                     if (myType != null && myType.Name.Contains(Resource.SquareBraces))
                                      {
                                          // Array arguments are accepted only when the cached
                                          // datatype is "Array" or contains "string". Otherwise no
@@ -452,7 +452,7 @@ namespace DependencyManager
                                              // text, so "1,2,3" becomes three elements.
                                              string[] initialValues = csv.Split(Resource.Comma); 
                                              
-                                             object inputArrayValue = InitializeInputArrayObject(myType1, initialValues);
+                                             object inputArrayValue = InitializeInputArrayObject(myType, initialValues);
 
                                              triggerParameterObjectArray[k++] = inputArrayValue;
 
@@ -474,7 +474,7 @@ namespace DependencyManager
                              // The trigger method receives only the trigger parameters, in
                              // TriggerParameters order. They are converted from the cached string
                              // values by position in its signature.
-                             var result = method.Invoke(myClass, triggerParameterObjectArray);
+                             var result = method.Invoke(logicObject, triggerParameterObjectArray);
 
                              var resultValue =Convert.ChangeType(result,returnType);
                              if (resultValue != null)
@@ -498,7 +498,7 @@ namespace DependencyManager
                                                 PrepareObjectArray(inputs, key, parameterInfoArray);
 
                                                 var returnTypeFromMethodInfo1 = method1.ReturnType;
-                                                var result1 = method1.Invoke(myClass, inputs);
+                                                var result1 = method1.Invoke(logicObject, inputs);
 
                                                 //get the result from logic method
                                                 var finalResult1 = Convert.ChangeType(result1, returnTypeFromMethodInfo1);
@@ -575,7 +575,7 @@ namespace DependencyManager
                                 // this behaviour.
                                 try
                                  {
-                                 var result = method.Invoke(myClass, inputs);
+                                 var result = method.Invoke(logicObject, inputs);
 
                                      //get the result from logic method
                                      var finalResult = Convert.ChangeType(result, returnTypeFromMethodInfo);
@@ -979,7 +979,7 @@ namespace DependencyManager
          {
              //non explicit calls to the new dependencies
 
-             var labilityKeysList = new List<string>(conditionalBehaviours.Keys);
+             var behaviourKeysList = new List<string>(conditionalBehaviours.Keys);
              var actualExecutableKeys = new List<string>(); //for non explicit execution
 
              //create a list of parameters (applicable to the new conditional behaviors) as an intersection between published and consumable parameters
@@ -997,7 +997,7 @@ namespace DependencyManager
                  string parameter = parameterContainer[0].Substring(parameterContainer[0].IndexOf('.') + 1);
 
 
-                 foreach (string behaviourKey in labilityKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
+                 foreach (string behaviourKey in behaviourKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
                  {
                      actualExecutableKeys.Add(behaviourKey);
                  }
@@ -1061,8 +1061,8 @@ namespace DependencyManager
              }
 
 
-             labilityKeysList.Clear();
-             labilityKeysList.AddRange(conditionalBehaviours.Keys);
+             behaviourKeysList.Clear();
+             behaviourKeysList.AddRange(conditionalBehaviours.Keys);
 
              
 
@@ -1077,7 +1077,7 @@ namespace DependencyManager
                  string parameter = parameterContainer[0].Substring(parameterContainer[0].IndexOf('.') + 1);
 
 
-                 foreach (string behaviourKey in labilityKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
+                 foreach (string behaviourKey in behaviourKeysList.Where(behaviourKey => conditionalBehaviours[behaviourKey].InPara.Contains(parameter) && !actualExecutableKeys.Contains(behaviourKey)))
                  {
                      actualExecutableKeys.Add(behaviourKey);
                  }

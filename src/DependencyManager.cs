@@ -87,8 +87,8 @@ namespace DependencyManager
                 public const string RootNode = "parameterInfo";
                 public const char SeparatorChar = ':';
                 public const char TerminatorChar = ';';
-                public const string Ampresand = "&";
-                public const char AmpresandChar = '&';
+                public const string Ampersand = "&";
+                public const char AmpersandChar = '&';
                 public const string TrueString = "True";
                 public const string FalseString = "False";
                 /// <summary>
